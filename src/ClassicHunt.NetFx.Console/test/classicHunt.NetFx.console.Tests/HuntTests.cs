@@ -146,7 +146,7 @@ namespace Hammer.Software.Hunt.Tests
         [Fact]
         public void WormholeThrowsThePlayerOnceUntilTheCountDownEnds()
         {
-            var game = Started("20 100 0 0 2");
+            var game = Started("20 100 0 0 9");
             var hole = game.Wormholes[0];
             foreach (var w in game.Wormholes) if (w.SqDist(game.Player) < hole.SqDist(game.Player)) hole = w;
             while (game.Outcome.HoleCount == 0) game.MovePlayer(Toward(game.Player, hole));
