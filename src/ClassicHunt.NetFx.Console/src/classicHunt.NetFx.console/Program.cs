@@ -7,8 +7,7 @@ namespace Hammer.Software.Hunt
 {
     internal class Program
     {
-        static string Progress(Outcome outcome
-            ) => string.Format("{0:c}, ", new TimeSpan((int)Math.Floor(outcome.Time.TotalHours), outcome.Time.Minutes, outcome.Time.Seconds))
+        static string Progress(Outcome outcome) => string.Format("{0:c}, ", new TimeSpan((int)Math.Floor(outcome.Time.TotalHours), outcome.Time.Minutes, outcome.Time.Seconds))
             + (outcome.MoveCount == 1 ? "one move" : $"{outcome.MoveCount} moves")
             + (outcome.HoleCount == 0 ? "" : $" and {(outcome.HoleCount == 1 ? "one jump thru a wormhole" : $"{outcome.HoleCount} jumps thru wormholes")}")
             + (outcome.Distance > 0 ? $", and {outcome.Distance} {(outcome.Distance == 1 ? "step" : "steps")} to go" : "");
@@ -45,8 +44,8 @@ namespace Hammer.Software.Hunt
             {
                 char move = Console.ReadKey(true).KeyChar;
 
-                char[] n = { 'z', 'x', 'c', 'a', 's', 'd', 'q', 'w', 'e' };
-                if (n.Contains(move)) move = (char)('1' + n.TakeWhile(c => c != move).Count());
+                char[] letters = { 'z', 'x', 'c', 'a', 's', 'd', 'q', 'w', 'e' };
+                if (letters.Contains(move)) move = (char)('1' + letters.TakeWhile(c => c != move).Count());
 
                 if ('1' <= move && move <= '9') // '1' + (int)Moves.DownLeft..'9' + (int)Moves.UpRight
                 {
